@@ -118,11 +118,11 @@ static void Postfix(ConsoleScript __instance)
 try
 {
 // found by reflection and invoked on the instance only when the method isn't static.
-var ncmd = AccessTools.Method(typeof(ConsoleScript), "SearchExact");
-var cmd = ncmd == null ? null : ncmd.Invoke(ncmd.IsStatic ? null : (object)__instance, new object[] { "spawn" });
+var search = AccessTools.Method(typeof(ConsoleScript), "SearchExact");
+var cmd = search == null ? null : search.Invoke(search.IsStatic ? null : __instance, new object[] { "spawn" });
 if (cmd == null) return;
-var af = AccessTools.Field(cmd.GetType(), "argAutofill");
-var dict = af == null ? null : af.GetValue(cmd) as System.Collections.IDictionary;
+var autofill = AccessTools.Field(cmd.GetType(), "argAutofill");
+var dict = autofill == null ? null : autofill.GetValue(cmd) as System.Collections.IDictionary;
 // the list stored under key 0 is changed in place, so the console sees the new names without
 // rebuilding anything.
 if (dict == null || !dict.Contains(0)) return;
