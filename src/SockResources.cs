@@ -39,7 +39,7 @@ namespace ThighHighsRevamped
         public static void Install()
         {
             ResourcesAPI current = ResourcesAPI.overrideAPI;
-            if (current != null && current == (ResourcesAPI)instance) return;
+            if (current != null && current == instance) return;
 
             // When Check reinstalls, the replacement loader becomes previous, so other loads still
             // pass through it after ours.
@@ -64,7 +64,7 @@ namespace ThighHighsRevamped
         public static void Check()
         {
             ResourcesAPI current = ResourcesAPI.overrideAPI;
-            if (current != null && current == (ResourcesAPI)instance) return;
+            if (current != null && current == instance) return;
 
             // If the thigh highs still load, whatever replaced the loader still
             // passes things along, and it's left alone.
