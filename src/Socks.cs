@@ -540,12 +540,12 @@ namespace ThighHighsRevamped
             int pad = Mathf.Max(1, Mathf.RoundToInt(limb.pixelsPerUnit / 8f));
             // pad is one pixel per eighth of a unit, with a minimum of 1: 16 pixels per unit gives
             // 2, and 8 gives 1. It sets both the rim width and the stripe height.
-            int big = pad;
+            int rim = pad;
             // Thigh pieces get a heavy band two stripes tall at the top; shin and foot pieces get
             // none.
-            int papd = shin ? 0 : pad * 2;
+            int band = shin ? 0 : pad * 2;
             // The output is a rim wider on each side, and its rows line up with the limb's.
-            int ow = w + big * 2;
+            int ow = w + rim * 2;
 
             // Pixels left unwritten stay at the default Color32, which is fully transparent.
             Color32[] o = new Color32[ow * h];
@@ -553,20 +553,20 @@ namespace ThighHighsRevamped
             for (int y = top; y <= max; y++)
             {
                 int row = max - y;                   // 0 at the highest covered row
-                bool heavy = row < papd;
+                bool heavy = row < band;
                 // Parity is counted from the first row below the band. With pad 2 and a 4-row
                 // band, rows 4 and 5 are light, 6 and 7 dark, and 8 and 9 light again. Inside the
                 // band heavy wins, so the value there doesn't matter.
-                bool shade = (row - papd) / pad % 2 == 0;
+                bool shade = (row - band) / pad % 2 == 0;
                 // The leg's left and right edge on this row.
                 int lx = -1, rx = -1;
                 for (int x = 0; x < w; x++)
                     if (px[y * w + x].a > 8) { if (lx < 0) lx = x; rx = x; }
                 // A row with no leg pixels stays transparent.
                 if (lx < 0) continue;
-                // The span runs big pixels past each outline edge. sl can be negative, but the
-                // write below adds big, so indices stay within 0 to ow - 1.
-                int sl = lx - big, sr = rx + big;
+                // The span runs rim pixels past each outline edge. sl can be negative, but the
+                // write below adds rim, so indices stay within 0 to ow - 1.
+                int sl = lx - rim, sr = rx + rim;
                 for (int x = sl; x <= sr; x++)
                 {
                     bool inside = x >= 0 && x < w && px[y * w + x].a > 8;
@@ -587,7 +587,7 @@ namespace ThighHighsRevamped
 
                     // Every covered pixel is drawn opaque.
                     col.a = 255;
-                    o[y * ow + x + big] = col;
+                    o[y * ow + x + rim] = col;
                 }
             }
 
@@ -599,15 +599,15 @@ namespace ThighHighsRevamped
             tex.hideFlags = HideFlags.HideAndDontSave;
 
             // The pivot is shifted by the rim, so the sock lines up with the limb.
-            Vector2 pivot = new Vector2((limb.pivot.x + big) / ow, limb.pivot.y / limb.rect.height);
+            Vector2 pivot = new Vector2((limb.pivot.x + rim) / ow, limb.pivot.y / limb.rect.height);
             // For example a limb pivot x of 10 with a rim of 2 and ow 24 gives (10 + 2) / 24 =
             // 0.5. FullRect keeps the sprite a plain quad, so the transparent rows and rim aren't
             // trimmed out of the mesh.
-            Sprite s2 = Sprite.Create(tex, new Rect(0, 0, ow, h), pivot,
+            Sprite sock = Sprite.Create(tex, new Rect(0, 0, ow, h), pivot,
                                       limb.pixelsPerUnit, 0, SpriteMeshType.FullRect);
-            s2.name = p.Id + (shin ? "shin" : "thigh");
-            s2.hideFlags = HideFlags.HideAndDontSave;
-            return s2;
+            sock.name = p.Id + (shin ? "shin" : "thigh");
+            sock.hideFlags = HideFlags.HideAndDontSave;
+            return sock;
         }
     }
 }
