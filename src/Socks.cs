@@ -604,7 +604,7 @@ namespace ThighHighsRevamped
             // 0.5. FullRect keeps the sprite a plain quad, so the transparent rows and rim aren't
             // trimmed out of the mesh.
             Sprite sock = Sprite.Create(tex, new Rect(0, 0, ow, h), pivot,
-                                      limb.pixelsPerUnit, 0, SpriteMeshType.FullRect);
+                                        limb.pixelsPerUnit, 0, SpriteMeshType.FullRect);
             sock.name = p.Id + (shin ? "shin" : "thigh");
             sock.hideFlags = HideFlags.HideAndDontSave;
             return sock;
