@@ -136,6 +136,8 @@ namespace ThighHighsRevamped.Example
             }
         }
 
+        private static string PinkLoads() => Resources.Load("thighhighs_pink") == null ? "nothing" : "a template";
+
         private static float Number(string s) => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
 
         private static void Do(string[] a)
@@ -175,11 +177,11 @@ namespace ThighHighsRevamped.Example
                     break;
                 case "badloader":
                     ResourcesAPI.overrideAPI = new ForgetfulLoader();
-                    Console.WriteLine("Another loader is in; thighhighs_pink now loads " + (Resources.Load("thighhighs_pink") == null ? "nothing" : "a template") + ".");
+                    Console.WriteLine("Another loader is in; thighhighs_pink now loads " + PinkLoads() + ".");
                     break;
                 case "run":
                     Host.Run(Number(a[1]));
-                    Console.WriteLine("Ran " + a[1] + " s; thighhighs_pink loads " + (Resources.Load("thighhighs_pink") == null ? "nothing" : "a template") + ".");
+                    Console.WriteLine("Ran " + a[1] + " s; thighhighs_pink loads " + PinkLoads() + ".");
                     break;
                 default: Console.WriteLine("Unknown command " + a[0] + "; type help."); break;
             }
